@@ -55,8 +55,8 @@ namespace OleDbTest
 0,
 "                                                                                                                                                                                                                                                              "
 };
-            string nwindDB = @"Provider=vfpoledb;Data Source=.\Data\prlist_all.dbf;Collating Sequence = machine;";
-             using (OleDbConnection conn = new OleDbConnection(nwindDB))
+            string connectionString = @"Provider=vfpoledb;Data Source=.\Data\prlist_all.dbf;Collating Sequence = machine;";
+             using (OleDbConnection conn = new OleDbConnection(connectionString))
              {
                  conn.Open();
                  string select = @"select * from prlist_all.dbf";
